@@ -82,7 +82,7 @@ namespace JaldaRel.Logger {
         /// <summary>
         /// Write message to the trace log
         /// </summary>
-        public static void Log(string message, LogErrorTypes type) {
+        public static void Log(string message, LogErrorTypes type = LogErrorTypes.Info) {
             try {
                 if (!_traceInitialized) {
                     InitTrace();

@@ -23,6 +23,7 @@ using JaldaRel.Logger;
 using JaldaRel.Data.CustomExceptions;
 using JaldaRel.Data.Classes;
 using JaldaRel.Data.Enums;
+using JaldaRel.Data.Helpers;
 
 namespace JaldaRel.Merger.Helpers
 {
@@ -76,7 +77,7 @@ namespace JaldaRel.Merger.Helpers
             // wrapper, so looping until it is no longer positive detaches the wrapper completely;
             // after this call obj, and any other variable holding the same wrapper, must not be
             // used again.
-            if (obj != null)
+            if (obj != null && Marshal.IsComObject(obj))
                 while (Marshal.ReleaseComObject(obj) > 0){}
         }
         

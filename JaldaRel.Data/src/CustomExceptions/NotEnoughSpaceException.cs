@@ -1,0 +1,8 @@
+using System;
+
+namespace JaldaRel.Data.CustomExceptions {
+    public class NotEnoughSpaceException : Exception {
+        public NotEnoughSpaceException(string message) : base(message) {
+        }
+    }
+}
