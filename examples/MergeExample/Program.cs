@@ -46,6 +46,9 @@ namespace MergeExample {
                 redemptionHelper.CreatePst(settings.DestinationPath);
             }
 
+            // A password dialog leaves a Windows Forms context on this thread, which would queue the
+            // worker's events behind the wait below; they run on pool threads instead.
+            AsyncOperationManager.SynchronizationContext = new SynchronizationContext();
             var merger = new PstMerger(redemptionHelper, settings);
             var worker = new BackgroundWorker { WorkerReportsProgress = true };
             var finished = new ManualResetEvent(false);
