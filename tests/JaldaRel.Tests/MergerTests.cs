@@ -223,6 +223,7 @@ namespace JaldaRel.Tests {
 
             Assert.Equal("\\\\merged\\Contacts_Contacts", ((RDOFolder2)contacts).FolderPath);
             Assert.Equal("IPM.Contact", contacts.DefaultMessageClass);
+            Assert.Same(contacts, RedemptionHelper.CreateFolder(ref destination, ref source, "\\\\merged\\Contacts", "\\\\source\\Contacts", "IPF.Contact", false));
             Assert.Equal("\\\\merged\\50%25 off%2Fnow", ((RDOFolder2)offer).FolderPath);
             Assert.Same(offer, RedemptionHelper.GetFolderFromPath(ref destination, "\\\\merged\\50%25 off%2Fnow"));
         }

@@ -757,7 +757,7 @@ namespace JaldaRel.Merger.Helpers
                         if (destinationFolder != null && GetRdoFolderTypeFromItemType(destinationFolder.DefaultMessageClass) != folderTypeInternal && !separateStructure)
                         {
                             ReleaseComObject(destinationFolder);
-                            destinationFolder = folders[sourceDestinationFolderPath + "_" + GetRdoFolderTypeFromItemTypeFriendlyName(tempSourceFolder.DefaultMessageClass)];
+                            destinationFolder = folders[sourceDestinationFolderPath + "_" + FolderTypes.ResourceManager.GetString(GetRdoFolderTypeFromItemTypeFriendlyName(tempSourceFolder.DefaultMessageClass))];
                             // Tells the add step below to append a type suffix to the new folder's
                             // name.
                             modifyName = true;
@@ -774,9 +774,8 @@ namespace JaldaRel.Merger.Helpers
                         {
                             if (counter == 0)
                             {
-                                // The suffix for the lookup above is the friendly name itself,
-                                // while the suffix for creation is the FolderTypes resource string
-                                // for that name.
+                                // The suffix, for the lookup above and for creation alike, is the
+                                // FolderTypes resource string for the friendly name.
                                 if (destinationFolder == null && destinationRootFolder != null)
                                     destinationFolder = folders.Add(sourceDestinationFolderPath + (modifyName ? "_" + FolderTypes.ResourceManager.GetString(GetRdoFolderTypeFromItemTypeFriendlyName(tempSourceFolder.DefaultMessageClass)) : string.Empty), folderTypeInternal);
                             }
