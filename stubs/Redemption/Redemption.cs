@@ -17,7 +17,7 @@ using System.Text;
 
 namespace Redemption
 {
-    public enum TxStoreKind { skUnknown, skPstAnsi, skPstUnicode }
+    public enum TxStoreKind { skPstAnsi = 1, skPstUnicode = 2 }
 
     public enum rdoStoreType { olStoreDefault = 1, olStoreUnicode = 2, olStoreANSI = 3 }
 
