@@ -5,7 +5,8 @@
  * folders with their items. Every change (Folders.Add, MoveMultiple, CopyMultiple) is written
  * back to the file at once. The default profile that Logon() opens lists the store files named in
  * the file that the environment variable RDO_PROFILE points to, one path a line, optionally
- * followed by "|" and the password that the profile keeps for that store.
+ * followed by "|" and the password that the profile keeps for that store; the stores that such a
+ * session adds are appended to that file.
  */
 using System;
 using System.Collections;
@@ -144,6 +145,7 @@ namespace Redemption
             string profile = Environment.GetEnvironmentVariable("RDO_PROFILE");
             if (!string.IsNullOrEmpty(profile))
             {
+                stores.ProfilePath = profile;
                 foreach (string line in File.ReadAllLines(profile).Where(l => l.Trim().Length > 0))
                 {
                     string[] parts = line.Split('|');
@@ -161,6 +163,7 @@ namespace Redemption
 
         public RDOPstStore LogonPstStore(string path, object format = null, object displayName = null, object password = null, object encoding = null)
         {
+            stores.ProfilePath = null;
             RDOPstStore store = stores.Open(path, password as string);
             LoggedOn = true;
             return store;
@@ -178,6 +181,9 @@ namespace Redemption
 
         RDOStore RDOStores.this[int index] => this[index - 1];
 
+        // The profile file that Logon() read; stores added to the session are also listed there.
+        public string ProfilePath { get; set; }
+
         public PstStore Open(string path, string password)
         {
             PstStore store = new PstStore(session, path, password);
@@ -187,12 +193,21 @@ namespace Redemption
 
         public RDOPstStore AddPSTStore(string path, object format = null, object displayName = null)
         {
-            return Open(path, null);
+            return AddToProfile(path, null, false);
         }
 
         public RDOPstStore AddPstStoreWithPassword(string path, object format, object displayName, object password, object rememberPassword)
         {
-            return Open(path, password as string);
+            return AddToProfile(path, password as string, rememberPassword is bool remember && remember);
+        }
+
+        private PstStore AddToProfile(string path, string password, bool rememberPassword)
+        {
+            PstStore store = Open(path, password);
+            string[] lines = ProfilePath == null ? null : File.ReadAllLines(ProfilePath);
+            if (lines != null && !lines.Any(l => l.Split('|')[0].Trim() == path))
+                File.WriteAllLines(ProfilePath, lines.Append(rememberPassword ? path + "|" + password : path));
+            return store;
         }
 
         public RDOStore UnwrapStore(object store)

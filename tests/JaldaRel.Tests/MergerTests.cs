@@ -212,6 +212,24 @@ namespace JaldaRel.Tests {
         }
 
         [Fact]
+        public void ConnectPstAddsAnExistingStoreToTheDefaultProfile() {
+            var store = Store("attached", "folder Inbox | IPM.Note");
+            var profile = Path.Combine(folder, "profile.txt");
+            File.WriteAllText(profile, "");
+            try {
+                Environment.SetEnvironmentVariable("RDO_PROFILE", profile);
+                RedemptionHelper.ConnectPst(new RDOSessionClass(), Path.Combine(folder, "missing.pst"));
+                Assert.Equal("", Text(profile));
+
+                RedemptionHelper.ConnectPst(new RDOSessionClass(), store);
+                Assert.Equal(new[] { store }, File.ReadAllLines(profile));
+                Assert.Equal(store, helper.GetDefaultPstPath());
+            } finally {
+                Environment.SetEnvironmentVariable("RDO_PROFILE", null);
+            }
+        }
+
+        [Fact]
         public void CreateFolderDecodesNamesAndAddsATypeSuffixWhereTheTypesDiffer() {
             RDOStore source = new RDOSessionClass().LogonPstStore(Store("source",
                 "folder Contacts | IPM.Contact",
