@@ -24,8 +24,8 @@ namespace FT.Messaging
             {
                 return res;
             }
-            // Reversed order, so a Priority of 5 sorts before 2.
-            if (a.Priority < b.Priority)
+            // Reversed order, so a Priority of 5 sorts before 2, and any Priority before none.
+            if (System.Nullable.Compare(a.Priority, b.Priority) < 0)
             {
                 return 1;
             }

@@ -40,6 +40,10 @@ namespace JaldaRel.Tests
             Assert.Equal(-1, MesageHelper.EmailCompare(high, low));
             Assert.Equal(1, MesageHelper.EmailCompare(low, high));
             Assert.Equal(0, MesageHelper.EmailCompare(low, new Message { CampaignID = "a", Priority = 2 }));
+
+            Message none = new Message { CampaignID = "a" };
+            Assert.Equal(-1, MesageHelper.EmailCompare(high, none));
+            Assert.Equal(1, MesageHelper.EmailCompare(none, high));
         }
     }
 }
