@@ -92,7 +92,7 @@ namespace JaldaRel.Merger {
             var item = string.Empty;
             if (folderIndex <= array.Length) {
                 item = array[folderIndex - 1];
-                return folderPath.Insert(folderPath.IndexOf(item, StringComparison.Ordinal), folderName + "\\");
+                return folderPath.Insert(folderPath.IndexOf(item, folderPath.IndexOf(array[0], StringComparison.Ordinal) + array[0].Length, StringComparison.Ordinal), folderName + "\\");
             }
             return folderPath + "\\" + folderName;
         }

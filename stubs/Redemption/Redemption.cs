@@ -305,8 +305,6 @@ namespace Redemption
             if (!string.IsNullOrEmpty(password))
                 text.AppendLine("password: " + password);
             root.Write(text, 0);
-            string directory = Path.GetDirectoryName(Path.GetFullPath(PstPath));
-            Directory.CreateDirectory(directory);
             File.WriteAllText(PstPath, text.ToString());
         }
     }

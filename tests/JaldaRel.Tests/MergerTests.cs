@@ -86,6 +86,11 @@ namespace JaldaRel.Tests {
             Assert.Empty(merger.WarningList);
             Assert.Contains("Hello", Text(source));
             Assert.Matches(@"folder From source \| IPM\.Note[^\n]*\n  folder Inbox[^\n]*\n    item \w+ \| IPM\.Note \| Hello", Text(destination));
+
+            merger = Merge(destination, MergeTypes.Copy, true, new PstInfo { Path = Store("Inbox", Mailbox), SeparateStructureFolder = "Archive\\2025" });
+
+            Assert.Empty(merger.WarningList);
+            Assert.Matches(@"\nfolder Archive[^\n]*\n  folder 2025[^\n]*\n    folder Inbox[^\n]*\n      item \w+ \| IPM\.Note \| Hello\s*\n      folder Sub/Projects[^\n]*\n        item \w+ \| IPM\.Note \| Plan", Text(destination));
         }
 
         [Fact]
@@ -244,6 +249,9 @@ namespace JaldaRel.Tests {
             Assert.Same(contacts, RedemptionHelper.CreateFolder(ref destination, ref source, "\\\\merged\\Contacts", "\\\\source\\Contacts", "IPF.Contact", false));
             Assert.Equal("\\\\merged\\50%25 off%2Fnow", ((RDOFolder2)offer).FolderPath);
             Assert.Same(offer, RedemptionHelper.GetFolderFromPath(ref destination, "\\\\merged\\50%25 off%2Fnow"));
+
+            var archived = RedemptionHelper.CreateFolder(ref destination, ref source, "\\\\merged\\Contacts\\Old", "\\\\source\\Archive\\Old", "IPF.Note", false);
+            Assert.Equal("\\\\merged\\Contacts\\Old", ((RDOFolder2)archived).FolderPath);
         }
 
         [Theory]

@@ -546,6 +546,7 @@ namespace JaldaRel.Merger.Helpers
                 {
                     //Create temporary path to temporary PST
                     string tempFolderPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+                    Directory.CreateDirectory(tempFolderPath);
 
                     //Close all PST files
                     if (session.LoggedOn)
@@ -715,9 +716,10 @@ namespace JaldaRel.Merger.Helpers
                     {
                         // When the destination path has more levels than the source and this is
                         // the last destination level, the source name one level up is used;
-                        // otherwise the same index. Example: destination Inbox, Projects, Extra
-                        // and source Inbox, Projects: at index 2 the source name Projects is used.
-                        sourceFolderName = splittedSourceFolderPathList[splittedDestinationFolderPathList.Count > splittedSourceFolderPathList.Count && i == splittedDestinationFolderPathList.Count - 1 ? i - 1 : i];
+                        // otherwise the same index, but never past the last source name. Example:
+                        // destination Inbox, Projects, Extra and source Inbox, Projects: at index
+                        // 2 the source name Projects is used.
+                        sourceFolderName = splittedSourceFolderPathList[Math.Min(splittedDestinationFolderPathList.Count > splittedSourceFolderPathList.Count && i == splittedDestinationFolderPathList.Count - 1 ? i - 1 : i, splittedSourceFolderPathList.Count - 1)];
                         
                         //Check for escape characters
                         sourceFolderName = sourceFolderName.Replace("%25", "%");
@@ -738,12 +740,12 @@ namespace JaldaRel.Merger.Helpers
                     object folderTypeInternal;
 
                     // The last level gets the caller's folderType; earlier levels take the IPF
-                    // type derived from the matching source folder's message class, or IPM.Note
+                    // type derived from the matching source folder's message class, or IPF.Note
                     // when no source folder was found.
                     if (i == splittedDestinationFolderPathList.Count - 1)
                         folderTypeInternal = folderType;
                     else
-                        folderTypeInternal = tempSourceFolder != null ? GetRdoFolderTypeFromItemType(tempSourceFolder.DefaultMessageClass) : "IPM.Note";
+                        folderTypeInternal = tempSourceFolder != null ? GetRdoFolderTypeFromItemType(tempSourceFolder.DefaultMessageClass) : "IPF.Note";
 
                     if (destinationRootFolder != null)
                     {
@@ -1127,8 +1129,9 @@ namespace JaldaRel.Merger.Helpers
                     if (sourcePathList.Count > 0)
                     {
                         // Same index choice as CreateFolder: when the destination is deeper and
-                        // this is its last level, the source name one level up is used.
-                        currentSourceFolderPath = sourcePathList[destinationPathList.Count > sourcePathList.Count && i == destinationPathList.Count - 1 ? i - 1 : i];
+                        // this is its last level, the source name one level up is used, and no
+                        // index goes past the last source name.
+                        currentSourceFolderPath = sourcePathList[Math.Min(destinationPathList.Count > sourcePathList.Count && i == destinationPathList.Count - 1 ? i - 1 : i, sourcePathList.Count - 1)];
 
                         //Check for escape characters
                         currentSourceFolderPath = currentSourceFolderPath.Replace("%25", "%");
