@@ -103,6 +103,7 @@ namespace JaldaRel.Merger {
             ErrorCount = 0;
             NewFilesCount = 0;
             FailedFilesCount = 0;
+            EmptyFilesCount = 0;
             WarningList = new List<string>();
 
             backgroundWorker = worker;

@@ -194,8 +194,11 @@ namespace JaldaRel.CustomControls
                 // Fixed offsets assume roughly the default 200 by 60 size: icon at x 5, label at y
                 // 15, note at y 35.
                 pevent.Graphics.DrawImage(shield ? Resources.xp_shield : Resources.xp_arrow, new Point(5, 15));
-                pevent.Graphics.DrawString(Text, new Font(Font.FontFamily, 11, FontStyle.Regular), Enabled ? SystemBrushes.ControlText : SystemBrushes.GrayText, new PointF(30, 15));
-                pevent.Graphics.DrawString(Note, new Font(Font.FontFamily, 8, FontStyle.Regular), Enabled ? SystemBrushes.ControlText : SystemBrushes.GrayText, new PointF(30, 35));
+                using (Font textFont = new Font(Font.FontFamily, 11, FontStyle.Regular), noteFont = new Font(Font.FontFamily, 8, FontStyle.Regular))
+                {
+                    pevent.Graphics.DrawString(Text, textFont, Enabled ? SystemBrushes.ControlText : SystemBrushes.GrayText, new PointF(30, 15));
+                    pevent.Graphics.DrawString(Note, noteFont, Enabled ? SystemBrushes.ControlText : SystemBrushes.GrayText, new PointF(30, 35));
+                }
             }
             else
             {

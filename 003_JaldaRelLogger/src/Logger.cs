@@ -102,20 +102,24 @@ namespace JaldaRel.Logger {
         }
 
         public static void LogEvent(string message, LogErrorTypes type) {
-            // Creating an event source needs administrative rights; if that fails, the exception
-            // leaves this method, because nothing here catches it.
-            if (!EventLog.SourceExists("PSTMerger")) {
-                EventLog.CreateEventSource("PSTMerger", "Application");
+            // Creating an event source needs administrative rights; if that fails, the entry is
+            // dropped, so this last fallback of the Log methods never throws to their callers.
+            try {
+                if (!EventLog.SourceExists("PSTMerger")) {
+                    EventLog.CreateEventSource("PSTMerger", "Application");
+                }
+
+                using (EventLog eventLog = new EventLog()) {
+                    eventLog.Source = "PSTMerger";
+
+                    // Debug entries are written as errors in the event log, and any unlisted type
+                    // is written as Information.
+                    eventLog.WriteEntry(message, type == LogErrorTypes.Error || type == LogErrorTypes.Debug
+                        ? EventLogEntryType.Error
+                        : (type == LogErrorTypes.Warn ? EventLogEntryType.Warning : EventLogEntryType.Information));
+                }
+            } catch (Exception) {
             }
-
-            EventLog eventLog = new EventLog();
-            eventLog.Source = "PSTMerger";
-
-            // Debug entries are written as errors in the event log, and any unlisted type is
-            // written as Information.
-            eventLog.WriteEntry(message, type == LogErrorTypes.Error || type == LogErrorTypes.Debug
-                ? EventLogEntryType.Error
-                : (type == LogErrorTypes.Warn ? EventLogEntryType.Warning : EventLogEntryType.Information));
         }
 
         private static void GetExceptionBody(Exception err, ref string errorText, ref string stackTrace) {

@@ -388,13 +388,15 @@ namespace JaldaRel.Merger.Helpers
                     if (!session.LoggedOn)
                         // ReSharper disable once RedundantArgumentDefaultValue
                         session.Logon(Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value);
-                    // The count is read once; the loop reads session.Stores again for each index.
-                    int count = session.Stores.Count;
+                    // The stores collection and its count are read once; each store that does not
+                    // match is released.
+                    RDOStores stores = session.Stores;
+                    int count = stores.Count;
 
                     // RDO collections are indexed from 1, so i runs from 1 to count inclusive.
                     for (int i = 1; i <= count; i++)
                     {
-                        RDOStore storeI = session.Stores[i];
+                        RDOStore storeI = stores[i];
                         // Stores that are not PST-backed give an empty path and are passed over.
                         string storePath = GetStorePath(ref storeI);
 
@@ -405,7 +407,9 @@ namespace JaldaRel.Merger.Helpers
                             store = storeI;
                             break;
                         }
+                        ReleaseComObject(storeI);
                     }
+                    ReleaseComObject(stores);
                 }
                 catch (Exception ex)
                 {
@@ -1164,7 +1168,10 @@ namespace JaldaRel.Merger.Helpers
                         // one holds notes (IPF.Note) and the source one contacts (IPF.Contact), so
                         // null is returned.
                         if (defaultMessageClassDestination != defaultMessageClassSource && currentSourceFolderPath == currentDestinationFolderPath)
+                        {
+                            ReleaseComObject(destinationFolderToReturn);
                             return null;
+                        }
                     }
 
                     // The previous destination and source parents are released before both cursors
