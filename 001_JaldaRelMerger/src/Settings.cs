@@ -68,7 +68,7 @@ namespace JaldaRel.Merger {
         }
 
         public void RemovePstFile(string path) {
-            var file = PstFiles.FirstOrDefault(fileInfo => string.Compare(fileInfo.Path, path, System.StringComparison.OrdinalIgnoreCase) == 0);
+            var file = GetPstFile(path);
             if (file != null) {
                 PstFiles.Remove(file);
             }

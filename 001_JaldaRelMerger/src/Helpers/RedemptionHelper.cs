@@ -718,12 +718,11 @@ namespace JaldaRel.Merger.Helpers
                     string sourceFolderName = string.Empty;
                     if (splittedSourceFolderPathList.Count > 0)
                     {
-                        // When the destination path has more levels than the source and this is
-                        // the last destination level, the source name one level up is used;
-                        // otherwise the same index, but never past the last source name. Example:
-                        // destination Inbox, Projects, Extra and source Inbox, Projects: at index
-                        // 2 the source name Projects is used.
-                        sourceFolderName = splittedSourceFolderPathList[Math.Min(splittedDestinationFolderPathList.Count > splittedSourceFolderPathList.Count && i == splittedDestinationFolderPathList.Count - 1 ? i - 1 : i, splittedSourceFolderPathList.Count - 1)];
+                        // The source name at the same index, or the last source name where the
+                        // destination path has more levels than the source. Example: destination
+                        // Inbox, Projects, Extra and source Inbox, Projects: at index 2 the source
+                        // name Projects is used.
+                        sourceFolderName = splittedSourceFolderPathList[Math.Min(i, splittedSourceFolderPathList.Count - 1)];
                         
                         //Check for escape characters
                         sourceFolderName = sourceFolderName.Replace("%25", "%");
@@ -1132,10 +1131,9 @@ namespace JaldaRel.Merger.Helpers
                     string currentSourceFolderPath = string.Empty;
                     if (sourcePathList.Count > 0)
                     {
-                        // Same index choice as CreateFolder: when the destination is deeper and
-                        // this is its last level, the source name one level up is used, and no
-                        // index goes past the last source name.
-                        currentSourceFolderPath = sourcePathList[Math.Min(destinationPathList.Count > sourcePathList.Count && i == destinationPathList.Count - 1 ? i - 1 : i, sourcePathList.Count - 1)];
+                        // Same index choice as CreateFolder: the same index, or the last source name
+                        // where the destination is deeper.
+                        currentSourceFolderPath = sourcePathList[Math.Min(i, sourcePathList.Count - 1)];
 
                         //Check for escape characters
                         currentSourceFolderPath = currentSourceFolderPath.Replace("%25", "%");
