@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Redemption COM library, which does not run on this machine. It holds only the
- * types and members that 001_JaldaRelMerger calls, and does the work on a real file: a store is a
+ * types and members that JaldaRel.Merger calls, and does the work on a real file: a store is a
  * plain text file (see README.md, "Store files") holding an optional password and a tree of
  * folders with their items. Every change (Folders.Add, MoveMultiple, CopyMultiple) is written
  * back to the file at once. The default profile that Logon() opens lists the store files named in
