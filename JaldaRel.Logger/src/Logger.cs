@@ -50,9 +50,9 @@ namespace JaldaRel.Logger {
                 // This is set only after every step has succeeded, so a failed init is retried on
                 // the next Log call.
                 _traceInitialized = true;
-            } catch (Exception excepton) {
+            } catch (Exception exception) {
                 _traceInitialized = false;
-                LogEvent(excepton, LogErrorTypes.Error);
+                LogEvent(exception, LogErrorTypes.Error);
             }
         }
 
@@ -96,9 +96,9 @@ namespace JaldaRel.Logger {
             }
         }
 
-        public static void LogEvent(Exception excepton, LogErrorTypes type) {
+        public static void LogEvent(Exception exception, LogErrorTypes type) {
             // A null exception throws here.
-            LogEvent(excepton.ToString(), type);
+            LogEvent(exception.ToString(), type);
         }
 
         public static void LogEvent(string message, LogErrorTypes type) {

@@ -196,9 +196,9 @@ namespace JaldaRel.Merger {
                 backgroundWorker.ReportProgress(progressReporter.CurrentProgress, progressReporter);
 
                 var tmpPwd = pstFile.DecryptedPassword;
-                var rdoSession = redemptionHelper.GetStore(redemptionHelper.RdoSession, pstFile.Path, ref tmpPwd);
-                store = rdoSession.Value;
-                redemptionHelper.RdoSession = rdoSession.Key;
+                var getStoreResult = redemptionHelper.GetStore(redemptionHelper.RdoSession, pstFile.Path, ref tmpPwd);
+                store = getStoreResult.Value;
+                redemptionHelper.RdoSession = getStoreResult.Key;
 
                 if (!string.IsNullOrEmpty(tmpPwd))
                     pstFile.EncryptedPassword = PasswordEncryption.Encrypt(tmpPwd, "ENCRYPTION_PASSWORD_PLACEHOLDER");
@@ -267,11 +267,11 @@ namespace JaldaRel.Merger {
                     WarningList.Add(sourceNotAvailable);
             } catch (Exception ex) {
                 FailedFilesCount++;
-                var failtToMergeFile = string.Format(ErrorTexts.WarningFailedToMergeFile, pstFile.Path);
-                Logger.Logger.Log(failtToMergeFile, LogErrorTypes.Error);
+                var failToMergeFile = string.Format(ErrorTexts.WarningFailedToMergeFile, pstFile.Path);
+                Logger.Logger.Log(failToMergeFile, LogErrorTypes.Error);
                 Logger.Logger.Log(ex, LogErrorTypes.Error);
-                if (!WarningList.Contains(failtToMergeFile))
-                    WarningList.Add(failtToMergeFile);
+                if (!WarningList.Contains(failToMergeFile))
+                    WarningList.Add(failToMergeFile);
             } finally {
                 RedemptionHelper.ReleaseComObject(folder);
                 RedemptionHelper.ReleaseComObject(store);
@@ -376,10 +376,10 @@ namespace JaldaRel.Merger {
                 #region Get destination store
                 if (destinationRdoSession == null || destinationRdoStore == null) {
                     var tmpPwd = string.Empty;
-                    var rdoSession = redemptionHelper.GetStore((RDOSession)null, mergerSettings.DestinationPath,
+                    var getStoreResult = redemptionHelper.GetStore((RDOSession)null, mergerSettings.DestinationPath,
                                                                ref tmpPwd);
-                    destinationRdoStore = rdoSession.Value;
-                    destinationRdoSession = rdoSession.Key;
+                    destinationRdoStore = getStoreResult.Value;
+                    destinationRdoSession = getStoreResult.Key;
                 }
 
                 if (destinationRdoStore == null) {

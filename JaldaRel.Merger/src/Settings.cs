@@ -49,9 +49,9 @@ namespace JaldaRel.Merger {
         /// </summary>
         public bool ShowConfirmMove {
             get {
-                var confirmMerge = RegistryHelper.ReadRegistry(Registry.CurrentUser, System.IO.Path.Combine("SOFTWARE\\braveBex", "PSTMerger"), RegistryKeys.ShowConfirmMove.ToString());
+                var confirmMove = RegistryHelper.ReadRegistry(Registry.CurrentUser, System.IO.Path.Combine("SOFTWARE\\braveBex", "PSTMerger"), RegistryKeys.ShowConfirmMove.ToString());
                 int intConfirmMove;
-                return int.TryParse(confirmMerge, out intConfirmMove) == false || intConfirmMove == 1;
+                return int.TryParse(confirmMove, out intConfirmMove) == false || intConfirmMove == 1;
             }
         }
 

@@ -708,12 +708,12 @@ namespace JaldaRel.Merger.Helpers
                 for (int i = 0; i < splittedDestinationFolderPathList.Count; i++)
                 {
                     bool modifyName = false;
-                    string sourceDestinationFolderPath = splittedDestinationFolderPathList[i];
+                    string destinationFolderName = splittedDestinationFolderPathList[i];
 
                     //Check for escape characters
-                    sourceDestinationFolderPath = sourceDestinationFolderPath.Replace("%25", "%");
-                    sourceDestinationFolderPath = sourceDestinationFolderPath.Replace("%2F", "/");
-                    sourceDestinationFolderPath = sourceDestinationFolderPath.Replace("%5C", "\\");
+                    destinationFolderName = destinationFolderName.Replace("%25", "%");
+                    destinationFolderName = destinationFolderName.Replace("%2F", "/");
+                    destinationFolderName = destinationFolderName.Replace("%5C", "\\");
 
                     string sourceFolderName = string.Empty;
                     if (splittedSourceFolderPathList.Count > 0)
@@ -756,13 +756,13 @@ namespace JaldaRel.Merger.Helpers
                         ReleaseComObject(destinationFolder);
                         // Looks up an existing destination folder by its decoded name; the
                         // previous level's folder is released before the variable is reused.
-                        destinationFolder = folders[sourceDestinationFolderPath];
+                        destinationFolder = folders[destinationFolderName];
 
                         //Check if folder types are different
                         if (destinationFolder != null && GetRdoFolderTypeFromItemType(destinationFolder.DefaultMessageClass) != folderTypeInternal && !separateStructure)
                         {
                             ReleaseComObject(destinationFolder);
-                            destinationFolder = folders[sourceDestinationFolderPath + "_" + FolderTypes.ResourceManager.GetString(GetRdoFolderTypeFromItemTypeFriendlyName(tempSourceFolder.DefaultMessageClass))];
+                            destinationFolder = folders[destinationFolderName + "_" + FolderTypes.ResourceManager.GetString(GetRdoFolderTypeFromItemTypeFriendlyName(tempSourceFolder.DefaultMessageClass))];
                             // Tells the add step below to append a type suffix to the new folder's
                             // name.
                             modifyName = true;
@@ -782,12 +782,12 @@ namespace JaldaRel.Merger.Helpers
                                 // The suffix, for the lookup above and for creation alike, is the
                                 // FolderTypes resource string for the friendly name.
                                 if (destinationFolder == null && destinationRootFolder != null)
-                                    destinationFolder = folders.Add(sourceDestinationFolderPath + (modifyName ? "_" + FolderTypes.ResourceManager.GetString(GetRdoFolderTypeFromItemTypeFriendlyName(tempSourceFolder.DefaultMessageClass)) : string.Empty), folderTypeInternal);
+                                    destinationFolder = folders.Add(destinationFolderName + (modifyName ? "_" + FolderTypes.ResourceManager.GetString(GetRdoFolderTypeFromItemTypeFriendlyName(tempSourceFolder.DefaultMessageClass)) : string.Empty), folderTypeInternal);
                             }
                             else
                             {
                                 if (destinationFolder == null && destinationRootFolder != null)
-                                    destinationFolder = folders.Add(sourceDestinationFolderPath + (modifyName ? "_" + FolderTypes.ResourceManager.GetString(GetRdoFolderTypeFromItemTypeFriendlyName(tempSourceFolder.DefaultMessageClass)) : string.Empty), folderTypeInternal);
+                                    destinationFolder = folders.Add(destinationFolderName + (modifyName ? "_" + FolderTypes.ResourceManager.GetString(GetRdoFolderTypeFromItemTypeFriendlyName(tempSourceFolder.DefaultMessageClass)) : string.Empty), folderTypeInternal);
                             }
 
                             break;
