@@ -280,7 +280,7 @@ namespace JaldaRel.Merger {
         }
 
         private void ItemListAdd(string folderPath, Array row) {
-            Redemption.MAPIUtils utils = null;
+            MAPIUtils utils = null;
             try {
                 utils = new MAPIUtilsClass();
                 var entryId = utils.HrArrayToString(row.GetValue(columnIndexes["EntryID"]));
@@ -364,7 +364,6 @@ namespace JaldaRel.Merger {
             RDOFolder currentDestinationFolder = null;
             RDOFolder sourceFolder = null;
             RDOItems sourceItems = null;
-            RDOStores stores = null;
 
             progressReporter.TotalFolders = itemList.Count;
             progressReporter.ProcessedFolders = 0;
@@ -376,7 +375,7 @@ namespace JaldaRel.Merger {
                 #region Get destination store
                 if (destinationRdoSession == null || destinationRdoStore == null) {
                     var tmpPwd = string.Empty;
-                    var getStoreResult = redemptionHelper.GetStore((RDOSession)null, mergerSettings.DestinationPath,
+                    var getStoreResult = redemptionHelper.GetStore(null, mergerSettings.DestinationPath,
                                                                ref tmpPwd);
                     destinationRdoStore = getStoreResult.Value;
                     destinationRdoSession = getStoreResult.Key;
@@ -454,7 +453,6 @@ namespace JaldaRel.Merger {
                 throw ex;
             } finally {
                 RedemptionHelper.ReleaseComObject(destinationPath);
-                RedemptionHelper.ReleaseComObject(stores);
             }
         }
         #endregion

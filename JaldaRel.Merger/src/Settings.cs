@@ -79,11 +79,7 @@ namespace JaldaRel.Merger {
         }
 
         public PstInfo GetPstFile(string path) {
-            var file = PstFiles.FirstOrDefault(fileInfo => string.Compare(fileInfo.Path, path, System.StringComparison.OrdinalIgnoreCase) == 0);
-            if (file != null) {
-                return file;
-            }
-            return null;
+            return PstFiles.FirstOrDefault(fileInfo => string.Compare(fileInfo.Path, path, System.StringComparison.OrdinalIgnoreCase) == 0);
         }
     }
 }

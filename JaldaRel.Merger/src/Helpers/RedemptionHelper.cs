@@ -1271,9 +1271,7 @@ namespace JaldaRel.Merger.Helpers
         /// <returns>Outlook default PST store path</returns>
         public string GetDefaultPstPath()
         {
-            // store is never assigned in this method; it is only released.
             RDOStores stores = null;
-            RDOStore store = null;
             string defaultPstPath = string.Empty;
             try
             {
@@ -1310,7 +1308,6 @@ namespace JaldaRel.Merger.Helpers
             {
                 // The shared session is released and the field cleared, so the next RdoSession
                 // read creates a new session.
-                ReleaseComObject(store);
                 ReleaseComObject(stores);
                 ReleaseComObject(RdoSession);
                 rdoSession = null;
